@@ -375,7 +375,7 @@ namespace AutorunApp
             this.TransparencyKey = Color.Magenta;
 
             // Background
-            this.BackgroundImage = System.Drawing.Image.FromFile(@"..\Data\Autorun_Fond.bmp");            
+            this.BackgroundImage = System.Drawing.Image.FromFile(@"../Data/Autorun_Fond.bmp");            
             this.Hide();
             this.Width = this.BackgroundImage.Width;
             this.Height = this.BackgroundImage.Height;
