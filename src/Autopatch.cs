@@ -196,7 +196,8 @@ namespace AutorunApp
             m_kProgressForm = new ProgressForm();
 
             m_DownloadThread = new Thread(DownloadCallback);
-            m_DownloadThread.Start();            
+            // Invoke needs the dialog's window, which ShowDialog makes: start once it is shown.
+            m_kProgressForm.Shown += delegate { m_DownloadThread.Start(); };
 
             DialogResult eDialogResult = m_kProgressForm.ShowDialog();
             if (eDialogResult == DialogResult.Cancel)
