@@ -137,7 +137,7 @@ namespace AutorunApp
                 // Draw image
                 if (this.Image != null)
                 {
-                    g.DrawImage(this.Image, e.ClipRectangle);
+                    g.DrawImage(this.Image, this.ClientRectangle);
                 }
 
                 // Draw text
@@ -145,7 +145,7 @@ namespace AutorunApp
                 {
                     // ImageOnly hides the label; its color is ForeColor, which the mouse handlers
                     // switch.
-                    g.DrawString(this.Text, this.Font, new SolidBrush(this.ForeColor), e.ClipRectangle, b);
+                    g.DrawString(this.Text, this.Font, new SolidBrush(this.ForeColor), this.ClientRectangle, b);
                 }
             }
         }
