@@ -218,6 +218,9 @@ namespace AutorunApp
             }
             else
             {
+                // The dialog closes on the last bytes read: wait until they are written and the file closed
+                m_DownloadThread.Join();
+
                 // Execute the installer
                 Process myProcess = new Process();
                 ProcessStartInfo myStartInfo = myProcess.StartInfo;

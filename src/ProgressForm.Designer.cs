@@ -99,14 +99,16 @@ namespace AutorunApp
         public void UpdateProgress(string strFile, long downloaded, long total)
         {
             labelFile.Text = strFile;
+            // Bar and end in bytes: the download is over at its last byte, not its last whole KB
+            long downloaded_bytes = downloaded, total_bytes = total;
 
-            // Divide by 1024 to avoid overflow
+            // Divide by 1024 to show kilobytes
             downloaded = downloaded / 1024;
             total = total / 1024;
 
-            if (total > 0)
+            if (total_bytes > 0)
             {
-                DownloadProgressBar.Value = (int)((100 * downloaded) / total);
+                DownloadProgressBar.Value = (int)((100 * downloaded_bytes) / total_bytes);
 
                 if (downloaded > 0)
                 {
@@ -123,7 +125,7 @@ namespace AutorunApp
                     labelStatus.Text = labelStatus.Text.Replace("${TIME}", remaining_seconds.ToString());
                 }
 
-                if (total == downloaded)
+                if (total_bytes == downloaded_bytes)
                 {
                     DialogResult = System.Windows.Forms.DialogResult.OK;
                     Close();

@@ -91,9 +91,21 @@ namespace AutorunApp.Tests
             Assert.Equal(50, ((ProgressBar)kForm.Controls["DownloadProgressBar"]).Value);
             Assert.Matches(@"^512 KB of 1024 KB, \d+ KB/s, -?\d+ s left$", kForm.Controls["labelStatus"].Text);
 
-            kForm.UpdateProgress("patch.exe", 1024 * 1024, 1024 * 1024);
+            // The last partial kilobyte is still to come.
+            kForm.UpdateProgress("patch.exe", 1024 * 1024, 1024 * 1024 + 100);
+            Assert.True(kForm.Visible);
+
+            kForm.UpdateProgress("patch.exe", 1024 * 1024 + 100, 1024 * 1024 + 100);
             Assert.Equal(DialogResult.OK, kForm.DialogResult);
             Assert.False(kForm.Visible);
+
+            // A patch under 1 KB.
+            kForm = new ProgressForm();
+            kForm.Show();
+            kForm.UpdateProgress("patch.exe", 300, 600);
+            Assert.Equal(50, ((ProgressBar)kForm.Controls["DownloadProgressBar"]).Value);
+            kForm.UpdateProgress("patch.exe", 600, 600);
+            Assert.Equal(DialogResult.OK, kForm.DialogResult);
         }
 
         [Fact]
