@@ -235,8 +235,18 @@ namespace AutorunApp
         void DownloadCallback()
         {
             // Connect to URL
-            HttpWebRequest myHttpWebRequest = (HttpWebRequest)WebRequest.Create(m_strDownloadURL);
-            HttpWebResponse myHttpWebResponse = (HttpWebResponse)myHttpWebRequest.GetResponse();
+            HttpWebRequest myHttpWebRequest;
+            HttpWebResponse myHttpWebResponse;
+            try
+            {
+                myHttpWebRequest = (HttpWebRequest)WebRequest.Create(m_strDownloadURL);
+                myHttpWebResponse = (HttpWebResponse)myHttpWebRequest.GetResponse();
+            }
+            catch
+            {
+                // Server unreachable or HTTP error: nothing is downloaded, the dialog waits for Cancel
+                return;
+            }
 
             FileInfo myFileInfo = new FileInfo(myHttpWebRequest.Address.LocalPath);
             string strFile = myFileInfo.Name;

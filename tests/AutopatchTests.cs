@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using AutorunApp;
@@ -106,6 +107,28 @@ namespace AutorunApp.Tests
             Assert.Equal(50, ((ProgressBar)kForm.Controls["DownloadProgressBar"]).Value);
             kForm.UpdateProgress("patch.exe", 600, 600);
             Assert.Equal(DialogResult.OK, kForm.DialogResult);
+        }
+
+        [Fact]
+        public void FailedDownloadEndsItsThreadQuietly()
+        {
+            using (TestServer kServer = new TestServer(c =>
+            {
+                if (c.Request.Url.AbsolutePath == "/")
+                    TestServer.Reply(c, "<autopatch><download mandatory='0' file='" + c.Request.Url.GetLeftPart(UriPartial.Authority) + "/files/none.exe'/></autopatch>");
+                else
+                {
+                    c.Response.StatusCode = 404;
+                    c.Response.Close();
+                }
+            }))
+            {
+                Autopatch kAutopatch = Query(kServer.URL);
+                Assert.False(kAutopatch.IsUpdated());
+
+                // Run as the download thread runs it: an exception that escapes ends the launcher.
+                typeof(Autopatch).GetMethod("DownloadCallback", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(kAutopatch, null);
+            }
         }
 
         [Fact]
