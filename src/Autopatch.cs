@@ -118,11 +118,11 @@ namespace AutorunApp
         {
             // Create the request
             string strPost = m_strURL;
-            strPost += "?game=" + m_strGame;
-            strPost += "&protection=" + m_strProtection;
-            strPost += "&version=" + m_strVersion;
-            strPost += "&master=" + m_strMaster;
-            strPost += "&comments=" + m_strComments;
+            strPost += "?game=" + Uri.EscapeDataString(m_strGame);
+            strPost += "&protection=" + Uri.EscapeDataString(m_strProtection);
+            strPost += "&version=" + Uri.EscapeDataString(m_strVersion);
+            strPost += "&master=" + Uri.EscapeDataString(m_strMaster);
+            strPost += "&comments=" + Uri.EscapeDataString(m_strComments);
 
             // Initialize the web request with the request
             try
@@ -136,6 +136,7 @@ namespace AutorunApp
 
                 // Read the result
                 string strResponse = myStreamReader.ReadToEnd();
+                myWebResponse.Close();
 
                 // Load the XML response
                 XmlDocument myXmlDocument = new XmlDocument();

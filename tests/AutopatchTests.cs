@@ -12,12 +12,6 @@ namespace AutorunApp.Tests
 {
     public class AutopatchTests
     {
-        static AutopatchTests()
-        {
-            // QueryVersionCallback leaves each answer open: let several queries reach one test server.
-            System.Net.ServicePointManager.DefaultConnectionLimit = 100;
-        }
-
         static Autopatch Query(string strURL)
         {
             Autopatch kAutopatch = new Autopatch();
