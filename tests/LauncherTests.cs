@@ -14,6 +14,7 @@ namespace AutorunApp.Tests
             public HoverButton(string strName) : base(strName) { }
             public void MouseIn() { OnMouseEnter(System.EventArgs.Empty); }
             public void MouseOut() { OnMouseLeave(System.EventArgs.Empty); }
+            public void Repaint(Graphics g, Rectangle kClip) { OnPaint(new PaintEventArgs(g, kClip)); }
         }
 
         [Fact]
@@ -66,7 +67,9 @@ namespace AutorunApp.Tests
         public void ButtonLookFromXml()
         {
             string strRoot = Launcher.CopyRoot();
-            new Bitmap(40, 20).Save(Path.Combine(strRoot, "Data", "normal.bmp"));
+            Bitmap kRed = new Bitmap(40, 20);
+            Graphics.FromImage(kRed).Clear(Color.Red);
+            kRed.Save(Path.Combine(strRoot, "Data", "normal.bmp"));
             new Bitmap(40, 20).Save(Path.Combine(strRoot, "Data", "focus.bmp"));
             Directory.SetCurrentDirectory(Path.Combine(strRoot, "src"));
             XmlDocument kDoc = new XmlDocument();
@@ -96,6 +99,11 @@ namespace AutorunApp.Tests
             kPlay.MouseOut();
             Assert.Equal(kPlay.ColorNormal, kPlay.ForeColor);
             Assert.Same(kPlay.m_kImageNormal, kPlay.Image);
+
+            // A repaint of one corner keeps the image at the button's size.
+            Bitmap kShot = new Bitmap(40, 20);
+            kPlay.Repaint(Graphics.FromImage(kShot), new Rectangle(0, 0, 10, 10));
+            Assert.Equal(Color.Red.ToArgb(), kShot.GetPixel(30, 15).ToArgb());
         }
     }
 }
