@@ -36,6 +36,7 @@ namespace AutorunApp
                 m_DB = new DB("..\\Data\\Strings.xml");
                 Application.Run(new Main());
             }
+            GC.KeepAlive(oMutex);
         }
     }
 }
