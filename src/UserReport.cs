@@ -12,7 +12,7 @@ namespace AutorunApp
             Process p = new Process();
             ProcessStartInfo infos = p.StartInfo;
             infos.FileName = "dxdiag";
-            infos.Arguments = "/x \'\'";
+            infos.Arguments = "/x \"" + strUserReportDir + "\\DxDiag.xml\"";
 
             // Start uses the StartInfo filled above; nothing waits for dxdiag.
             p.Start();
