@@ -443,8 +443,8 @@ namespace AutorunApp
                 ProcessStartInfo infos = p.StartInfo;
 
                 // Handle all slashes
-                if (m_strReadme.Substring(0,6) == "https:"
-                || m_strReadme.Substring(0,5) == "http:")
+                if (m_strReadme.StartsWith("https:")
+                || m_strReadme.StartsWith("http:"))
                 {
                     infos.FileName = m_strReadme;
                 }
@@ -467,8 +467,8 @@ namespace AutorunApp
                 ProcessStartInfo infos = p.StartInfo;
 
                 // Handle all slashes
-                if (m_strManual.Substring(0, 6) == "https:"
-                || m_strManual.Substring(0, 5) == "http:")
+                if (m_strManual.StartsWith("https:")
+                || m_strManual.StartsWith("http:"))
                 {
                     infos.FileName = m_strManual;
                 }
@@ -537,6 +537,7 @@ namespace AutorunApp
                 {
                     // nothing we can do
                 }
+                regKeyCenter.Close();
             }
         }
 
