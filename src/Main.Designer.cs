@@ -55,7 +55,7 @@ namespace AutorunApp
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Autorun";
             this.TransparencyKey = System.Drawing.Color.Magenta;
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.Main_Load);
             this.ResumeLayout(false);
         }
 
@@ -368,7 +368,7 @@ namespace AutorunApp
             }
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void Main_Load(object sender, EventArgs e)
         {
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
             this.SetStyle(System.Windows.Forms.ControlStyles.SupportsTransparentBackColor, true);

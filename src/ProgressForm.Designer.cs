@@ -31,7 +31,7 @@ namespace AutorunApp
             this.DownloadProgressBar.Size = new System.Drawing.Size(225, 23);
             this.DownloadProgressBar.Style = System.Windows.Forms.ProgressBarStyle.Continuous;
             this.DownloadProgressBar.TabIndex = 0;
-            this.DownloadProgressBar.Click += new System.EventHandler(this.progressBar1_Click);
+            this.DownloadProgressBar.Click += new System.EventHandler(this.DownloadProgressBar_Click);
             // 
             // buttonCancel
             // 
@@ -51,7 +51,7 @@ namespace AutorunApp
             this.labelFile.Size = new System.Drawing.Size(20, 13);
             this.labelFile.TabIndex = 3;
             this.labelFile.Text = "file";
-            this.labelFile.Click += new System.EventHandler(this.labelDownloaded_Click);
+            this.labelFile.Click += new System.EventHandler(this.labelFile_Click);
             // 
             // labelStatus
             // 
@@ -133,12 +133,12 @@ namespace AutorunApp
             }
         }
 
-        private void labelDownloaded_Click(object sender, EventArgs e)
+        private void labelFile_Click(object sender, EventArgs e)
         {
 
         }
 
-        private void progressBar1_Click(object sender, EventArgs e)
+        private void DownloadProgressBar_Click(object sender, EventArgs e)
         {
 
         }
