@@ -47,15 +47,15 @@ namespace AutorunApp
                 string sInHex = doc.SelectSingleNode("/Autorun/UserInterface/@Color").Value;
                 // The value is a full ARGB hex number: FF000000 gives opaque black, while six
                 // digits such as FF0000 leave alpha at zero.
-                int a = int.Parse(sInHex, System.Globalization.NumberStyles.HexNumber);
-                ColorNormal = Color.FromArgb(a);
+                int argb = int.Parse(sInHex, System.Globalization.NumberStyles.HexNumber);
+                ColorNormal = Color.FromArgb(argb);
             }
 
             if (doc.SelectSingleNode("/Autorun/UserInterface/@ColorFocus") != null)
             {
                 string sInHex = doc.SelectSingleNode("/Autorun/UserInterface/@ColorFocus").Value;
-                int a = int.Parse(sInHex, System.Globalization.NumberStyles.HexNumber);
-                ColorFocus = Color.FromArgb(a);
+                int argb = int.Parse(sInHex, System.Globalization.NumberStyles.HexNumber);
+                ColorFocus = Color.FromArgb(argb);
             }
 
             // Specific button
@@ -130,9 +130,9 @@ namespace AutorunApp
             if (this.Visible)
             {
                 Graphics g = e.Graphics;
-                StringFormat b = new StringFormat();
-                b.Alignment = StringAlignment.Center;
-                b.LineAlignment = StringAlignment.Center;
+                StringFormat format = new StringFormat();
+                format.Alignment = StringAlignment.Center;
+                format.LineAlignment = StringAlignment.Center;
 
                 // Draw image
                 if (this.Image != null)
@@ -145,7 +145,7 @@ namespace AutorunApp
                 {
                     // ImageOnly hides the label; its color is ForeColor, which the mouse handlers
                     // switch.
-                    g.DrawString(this.Text, this.Font, new SolidBrush(this.ForeColor), this.ClientRectangle, b);
+                    g.DrawString(this.Text, this.Font, new SolidBrush(this.ForeColor), this.ClientRectangle, format);
                 }
             }
         }

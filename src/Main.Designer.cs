@@ -131,7 +131,7 @@ namespace AutorunApp
         private void DefineShapedForm()
         {
             Color ColorToGetRidOf = Color.FromArgb(TransparencyKey.R, TransparencyKey.G, TransparencyKey.B);
-            System.Drawing.Drawing2D.GraphicsPath b = new System.Drawing.Drawing2D.GraphicsPath();
+            System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath();
 
             Bitmap bmp = (Bitmap)BackgroundImage;
             int w = BackgroundImage.Width;
@@ -144,14 +144,14 @@ namespace AutorunApp
                 for (int j = 0; j < w; j++)
                     if (bmp.GetPixel(j, i) != ColorToGetRidOf)
                     {
-                        int si = j;
+                        int start = j;
                         for (; j < w && bmp.GetPixel(j, i) != ColorToGetRidOf; j++)
                         { }
-                        b.AddRectangle(new Rectangle(si, i, j - si, 1));
+                        path.AddRectangle(new Rectangle(start, i, j - start, 1));
                     }
 
             // Applique la région
-            Region = new Region(b);
+            Region = new Region(path);
         }
 
         private string GetGameLanguage(string strLocation, string strFile, string strXPath)
