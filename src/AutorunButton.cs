@@ -93,8 +93,8 @@ namespace AutorunApp
                 this.Image = m_kImageNormal;
                 // A normal image sets the button to the image's pixel size, overriding any earlier
                 // size.
-                this.Height = (int)m_kImageNormal.Height;
-                this.Width = (int)m_kImageNormal.Width;
+                this.Height = m_kImageNormal.Height;
+                this.Width = m_kImageNormal.Width;
             }
         }
 
